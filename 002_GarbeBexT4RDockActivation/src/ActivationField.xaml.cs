@@ -1,15 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using GarbeBex.MsiAppInstaller;
-using GarbeBex.T4RDock.Data;
-using GarbeBex.Events;
 using GarbeBex.T4RDock.Models;
-using Prism.Events;
-using Prism.Ioc;
-using Prism.Regions;
 using System.Security;
 using System.Net.Http;
-using Sp.Agent;
 
 namespace GarbeBex.T4RDock.Activation
 {

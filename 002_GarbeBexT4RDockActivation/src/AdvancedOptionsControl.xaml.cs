@@ -1,6 +1,4 @@
 using System.Windows.Controls;
-using GarbeBex.T4RDock.Preferences;
-using GarbeBex.T4RDock.Repository;
 
 namespace GarbeBex.T4RDock.Activation
 {

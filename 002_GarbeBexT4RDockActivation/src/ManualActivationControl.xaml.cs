@@ -1,10 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
 using Microsoft.Win32;
-using GarbeBex.Events;
 using GarbeBex.T4RDock.Models;
-using Prism.Events;
-using Prism.Ioc;
 
 namespace GarbeBex.T4RDock.Activation
 {

@@ -19,8 +19,8 @@ namespace GarbeBex.MsiAppInstaller.Controllers {
             var key = GetDockSettingsKey(false, registryHive: SettingsModel.GetRegistryHive());
             SettingsModel.RunDockOnRevitStartup = RetrieveBoolValue(key, "DockDefaultVisible", SettingsModel.RunDockOnRevitStartup);
             SettingsModel.UseNetworkLicences = RetrieveBoolValue(key, "UseNetworkLicences", SettingsModel.UseNetworkLicences);
-            SettingsModel.UpdateRegistryEntryForHolixaTools = RetrieveBoolValue(key, "UpdateRegistryEntryForHolixaTools", SettingsModel.UpdateRegistryEntryForHolixaTools);
-            SettingsModel.UpdateRegistryEntryForHolixaToolsPath = RetrieveStringValue(key, "UpdateRegistryEntryForHolixaToolsPath", SettingsModel.UpdateRegistryEntryForHolixaToolsPath);
+            SettingsModel.UpdateRegistryEntryForValrizoTools = RetrieveBoolValue(key, "UpdateRegistryEntryForHolixaTools", SettingsModel.UpdateRegistryEntryForValrizoTools);
+            SettingsModel.UpdateRegistryEntryForValrizoToolsPath = RetrieveStringValue(key, "UpdateRegistryEntryForHolixaToolsPath", SettingsModel.UpdateRegistryEntryForValrizoToolsPath);
 
             //try get local installation setting for user
             session?.Log($"TOOlS4BIM DOCK : Before extracting from user settings for Local Machine : {SettingsModel.InstallAppsInProgramData}");

@@ -35,6 +35,7 @@ namespace GarbeBex.MsiAppInstaller.Models
                 }
 
                 this.InstallToolsFromList(session, directory, installInProgramData);
+                this.SetVisibleInFavoritesAndRibbonMenu(session, directory);
             }
         }
 

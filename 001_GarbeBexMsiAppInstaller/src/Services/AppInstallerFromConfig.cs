@@ -52,6 +52,7 @@ namespace GarbeBex.MsiAppInstaller.Services
                         appMsiModel.Name = appName;
                         appMsiModel.FinalLocation = eachMsi;
                         appMsiModel.File = Path.GetFileName(eachMsi);
+                        appMsiModel.VersionHash = VersionHash;
                         // display in tool window
                         appMsiModel.IncludeInFavoriteToolsTab = true;
                         // display in ribbon
