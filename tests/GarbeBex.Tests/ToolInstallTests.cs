@@ -86,7 +86,7 @@ namespace GarbeBex.Tests
         }
 
         [Fact]
-        public void StoreApps_AreDownloadedWithTheDockHeadersAndInstalled()
+        public async Task StoreApps_AreDownloadedWithTheDockHeadersAndInstalled()
         {
             byte[] package = File.ReadAllBytes(BuildToolMsi("Sample Tool 2024", "1.2.3"));
             var port = new TcpListener(IPAddress.Loopback, 0);
@@ -119,7 +119,7 @@ namespace GarbeBex.Tests
                 Directory.Delete(Path.GetDirectoryName(app.TempInstallLocation), true);
             }
 
-            Assert.Equal("2024", served.Result);
+            Assert.Equal("2024", await served);
             Assert.Equal("Store Product", AppKey("Sample Tool")?.GetValue("Product"));
             Assert.Contains("Downloading Sample Tool", Log.ToString());
         }
