@@ -10,7 +10,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     {
         /// <summary>
         /// commandLine holds PROPERTY=value pairs; ACTION=ADMIN lays the package's files out under
-        /// TARGETDIR.
+        /// TARGETDIR. A package that cannot be opened fails the install, as in Windows Installer.
         /// </summary>
         public static void InstallProduct(string packagePath, string commandLine)
         {
@@ -26,6 +26,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             {
                 throw new NotSupportedException("Only administrative installs (ACTION=ADMIN TARGETDIR=...) are carried out here");
             }
+            new Database(packagePath, DatabaseOpenMode.ReadOnly).Dispose();
             var extract = Process.Start(new ProcessStartInfo("msiextract", $"-C \"{targetDir}\" \"{packagePath}\"")
             {
                 UseShellExecute = false,
