@@ -4,7 +4,7 @@ namespace GarbeBex.T4RDock.Themes
 {
     public class AppStoreSourceConstants
     {
-        static string AppStoreSourceUrl = @"http://api.dock.example/public/vendors/";
+        static string AppStoreSourceUrl = @"https://api.dock.example/public/vendors/";
         public static string SupportRequestUrl = @"http://vendor.example/v1/products/dock/support";
         public static string GetAppStoreSourceUrl()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -11,8 +12,8 @@ namespace GarbeBex.T4RDock.Themes
     /// </summary>
     public static class ThemeManager
     {
-        // The key of this dictionary must be a DispatcherObject to be able to clean the dictionary when the dispatcher is shutdown.
-        private static readonly IDictionary<DispatcherObject, ResourceDictionary> CurrentThemes = new Dictionary<DispatcherObject, ResourceDictionary>();
+        // Weakly keyed: an element that is no longer used is collected, and its entry with it.
+        private static readonly ConditionalWeakTable<DispatcherObject, ResourceDictionary> CurrentThemes = new ConditionalWeakTable<DispatcherObject, ResourceDictionary>();
 
         /// <summary>
         /// Cache keyed by Theme.Name. ZALTEZA and ZALTEZAProgramFiles share a Uri but have
@@ -328,7 +329,8 @@ namespace GarbeBex.T4RDock.Themes
                     resources.MergedDictionaries.Add(rd);
 
                     // Recorded so the next call on this object removes exactly this dictionary.
-                    CurrentThemes[@object] = rd;
+                    CurrentThemes.Remove(@object);
+                    CurrentThemes.Add(@object, rd);
                 }
             }
         }

@@ -40,7 +40,7 @@ namespace WixToolset.Dtf.WindowsInstaller
 
         public void Dispose()
         {
-            _views.ForEach(view => view.Close());
+            _views.ForEach(view => view.Dispose());
             if (Handle != IntPtr.Zero)
             {
                 LibMsi.g_object_unref(Handle);
@@ -49,7 +49,7 @@ namespace WixToolset.Dtf.WindowsInstaller
         }
     }
 
-    public class View
+    public class View : IDisposable
     {
         private IntPtr _query;
 
@@ -115,7 +115,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             }
         }
 
-        internal void Close()
+        public void Dispose()
         {
             if (_query != IntPtr.Zero)
             {

@@ -105,7 +105,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// <summary>
     /// Fields are numbered from 1; field 0 is kept as in Windows Installer records.
     /// </summary>
-    public class Record
+    public class Record : IDisposable
     {
         private readonly object[] _fields;
 
@@ -130,6 +130,14 @@ namespace WixToolset.Dtf.WindowsInstaller
         public string GetString(int field)
         {
             return Convert.ToString(_fields[field]);
+        }
+
+        /// <summary>
+        /// Windows Installer closes the record's handle; this record holds its fields alone, and lets them go.
+        /// </summary>
+        public void Dispose()
+        {
+            Array.Clear(_fields, 0, _fields.Length);
         }
     }
 }

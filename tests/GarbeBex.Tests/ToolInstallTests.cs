@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -45,6 +46,17 @@ namespace GarbeBex.Tests
         }
 
         [Fact]
+        public void SetupConfigurationWithoutASession_StillInstallsTheTools()
+        {
+            BuildToolMsi("Sample Tool 2024", "1.2.3");
+            File.Copy(Path.Combine("Data", "Setup.xml"), Path.Combine(WorkFolder, "Setup.xml"));
+
+            AppInstallerFromConfig.InstallAppsFromMsiFilesInFolder(null, WorkFolder, false);
+
+            Assert.Equal("Sample Product", AppKey("Sample Tool")?.GetValue("Product"));
+        }
+
+        [Fact]
         public void InstallAppsFromFolder_RegistersEachPackageWithAManifest()
         {
             string tool = BuildToolMsi("Sample Tool 2024", "1.2.3");
@@ -66,14 +78,14 @@ namespace GarbeBex.Tests
         }
 
         [Fact]
-        public void PackageProperties_AreReadFromTheMsi_AndAFileThatIsNoMsiGivesADot()
+        public void PackageProperties_AreReadFromTheMsi_AndAFileThatIsNoMsiThrows()
         {
             string tool = BuildToolMsi("Sample Tool 2024", "1.2.3");
 
             Assert.Equal("Sample Tool 2024", AppInstallerFromConfig.GetAppName(tool));
             Assert.Equal("1.2.3", AppInstallerFromConfig.GetProductVersion(tool));
-            Assert.Equal(".", AppInstallerFromConfig.GetAppName(Path.Combine("Data", "Tool.addin")));
-            Assert.Equal(".", AppInstallerFromConfig.GetProductVersion(Path.Combine(WorkFolder, "none.msi")));
+            Assert.Throws<InvalidOperationException>(() => AppInstallerFromConfig.GetAppName(Path.Combine("Data", "Tool.addin")));
+            Assert.Throws<InvalidOperationException>(() => AppInstallerFromConfig.GetProductVersion(Path.Combine(WorkFolder, "none.msi")));
         }
 
         [Fact]

@@ -170,15 +170,15 @@ namespace GarbeBex.MsiAppInstaller.Controllers {
         /// <returns>The register key for current user and revit version</returns>
         public static RegistryKey GetDockSettingsKey(bool writable, RegistryHive registryHive = RegistryHive.CurrentUser, Session session = null) {
             try {
-                var baseKey = GetBaseRegisterKey(registryHive);
+                using var baseKey = GetBaseRegisterKey(registryHive);
                 if (baseKey != null) {
-                    var softwareKey = RetrieveCreateRegisterKey(baseKey, RegistyConstants.Software, writable, session);
+                    using var softwareKey = RetrieveCreateRegisterKey(baseKey, RegistyConstants.Software, writable, session);
                     if (softwareKey != null) {
-                        var ownerKey = RetrieveCreateRegisterKey(softwareKey, RegistyConstants.Owner, writable, session);
+                        using var ownerKey = RetrieveCreateRegisterKey(softwareKey, RegistyConstants.Owner, writable, session);
                         if (ownerKey != null) {
-                            var productKey = RetrieveCreateRegisterKey(ownerKey, RegistyConstants.LauncherName, writable, session);
+                            using var productKey = RetrieveCreateRegisterKey(ownerKey, RegistyConstants.LauncherName, writable, session);
                             if (productKey != null) {
-                                var versionKey = RetrieveCreateRegisterKey(productKey, AppInstallConstants.CurrentRevitVersion, writable, session);
+                                using var versionKey = RetrieveCreateRegisterKey(productKey, AppInstallConstants.CurrentRevitVersion, writable, session);
                                 if (versionKey != null) {
                                     return RetrieveCreateRegisterKey(versionKey, "Dock", writable, session);
                                 } else {

@@ -22,8 +22,7 @@ namespace GarbeBex.MsiAppInstaller.Models
         }
 
         /// <summary>
-        /// Does nothing when no product groups are listed; session may be null here, but the
-        /// install path below logs through it without a check.
+        /// Does nothing when no product groups are listed; session may be null here.
         /// </summary>
         internal void ProceedDockAppOptions(Session session, string directory, bool installInProgramData)
         {
@@ -41,7 +40,7 @@ namespace GarbeBex.MsiAppInstaller.Models
 
         /// <summary>
         /// Logs and catches any failure from the registry call, so visibility setup never aborts
-        /// the install. The catch logs through session without a null check.
+        /// the install.
         /// </summary>
         private void SetVisibleInFavoritesAndRibbonMenu(Session session, string directory)
         {
@@ -74,15 +73,15 @@ namespace GarbeBex.MsiAppInstaller.Models
                     if (!VisibleToolsInFavorites.IsNullOrEmptyIList()
                         && !VisibleToolsInRevitRibbonMenu.IsNullOrEmptyIList())
                     {
-                        session.Log($"TOOlS4BIM DOCK : Setting apps visibility in 'Favorite Tools' and 'Revit ribbon menu' error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
+                        session?.Log($"TOOlS4BIM DOCK : Setting apps visibility in 'Favorite Tools' and 'Revit ribbon menu' error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
                     }
                     else if (!VisibleToolsInFavorites.IsNullOrEmptyIList())
                     {
-                        session.Log($"TOOlS4BIM DOCK : Setting apps visibility in 'Favorite Tools' error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
+                        session?.Log($"TOOlS4BIM DOCK : Setting apps visibility in 'Favorite Tools' error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
                     }
                     else if (!VisibleToolsInRevitRibbonMenu.IsNullOrEmptyIList())
                     {
-                        session.Log($"TOOlS4BIM DOCK : Setting apps visibility in 'FRevit ribbon menu' error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
+                        session?.Log($"TOOlS4BIM DOCK : Setting apps visibility in 'FRevit ribbon menu' error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
                     }
                 }
 
@@ -115,7 +114,7 @@ namespace GarbeBex.MsiAppInstaller.Models
                                     // remaining tools from being collected.
                                     try
                                     {
-                                        session.Log($"TOOlS4BIM DOCK : Reading File - {app.File}");
+                                        session?.Log($"TOOlS4BIM DOCK : Reading File - {app.File}");
 
                                         // Relative names resolve against the config folder only
                                         // when the name does not already exist from the current
@@ -126,7 +125,7 @@ namespace GarbeBex.MsiAppInstaller.Models
                                             configPath = Path.Combine(configDirectory, app.File);
                                             if (File.Exists(configPath))
                                             {
-                                                session.Log($"TOOlS4BIM DOCK : Adding File - {configPath} for install");
+                                                session?.Log($"TOOlS4BIM DOCK : Adding File - {configPath} for install");
 
                                                 app.FinalLocation = configPath;
                                                 // An app listed under several products gains one
@@ -140,7 +139,7 @@ namespace GarbeBex.MsiAppInstaller.Models
                                         }
                                         else if (File.Exists(app.File))
                                         {
-                                            session.Log($"TOOlS4BIM DOCK : Adding File - {app.File} for install");
+                                            session?.Log($"TOOlS4BIM DOCK : Adding File - {app.File} for install");
 
                                             app.FinalLocation = app.File;
                                             app.BelongsToProductGroups.Add(productGroup.Name);
@@ -150,7 +149,7 @@ namespace GarbeBex.MsiAppInstaller.Models
                                     }
                                     catch (Exception exception)
                                     {
-                                        session.Log($"ERROR TOOlS4BIM DOCK : Additional app read error message:\n{exception.Message}.\nStack trace:\n{exception.StackTrace}");
+                                        session?.Log($"ERROR TOOlS4BIM DOCK : Additional app read error message:\n{exception.Message}.\nStack trace:\n{exception.StackTrace}");
                                     }
                                 }
                             }
@@ -167,7 +166,7 @@ namespace GarbeBex.MsiAppInstaller.Models
                 }
                 catch (Exception exception)
                 {
-                    session.Log($"ERROR TOOlS4BIM DOCK : Installing additional apps error message:\n{exception.Message}.\nStack trace:\n{exception.StackTrace}");
+                    session?.Log($"ERROR TOOlS4BIM DOCK : Installing additional apps error message:\n{exception.Message}.\nStack trace:\n{exception.StackTrace}");
                 }
             }
         }

@@ -255,7 +255,7 @@ namespace GarbeBex.MsiAppInstaller.Services
                                             foreach (var eachFile in files)
                                             {
                                                 session?.Log($"TOOlS4BIM DOCK : App Addin file found: {eachFile}");
-                                                var xml = XmlReader.Create(eachFile);
+                                                using var xml = XmlReader.Create(eachFile);
                                                 var assemblyName = XmlSerializerUtils.RetrieveXmlElementValue(xml, "Assembly");
 
                                                 var assemblyDirectory = Path.GetDirectoryName(eachFile);
@@ -297,7 +297,7 @@ namespace GarbeBex.MsiAppInstaller.Services
                                                         session?.Log($"TOOlS4BIM DOCK : Changed app name to:{registeredApp.Name}");
                                                         registeredApp.AppShortName = savedApp.AppShortName;
                                                         registeredApp.AppConfigLocation = savedApp.AppLocation;
-                                                        session.Log($"TOOlS4BIM DOCK : " + registeredApp.AppConfigLocation);
+                                                        session?.Log($"TOOlS4BIM DOCK : " + registeredApp.AppConfigLocation);
 
                                                         registeredApp.BelongsToProducts = tempApp.Item1.BelongsToProducts;
                                                         registeredApp.BelongsToProductGroups = tempApp.Item1.BelongsToProductGroups;
@@ -305,7 +305,7 @@ namespace GarbeBex.MsiAppInstaller.Services
                                                         registeredApp.VersionHash = tempApp.Item1.VersionHash;
 
                                                         registeredApp.AssemblyName = savedApp.AssemblyName;
-                                                        session.Log($"TOOlS4BIM DOCK : " + registeredApp.AssemblyName);
+                                                        session?.Log($"TOOlS4BIM DOCK : " + registeredApp.AssemblyName);
                                                         registeredApp.Description = savedApp.Description;
                                                         registeredApp.HelpUrl = savedApp.HelpUrl;
                                                         registeredApp.IsVisibleInAppWindow = savedApp.IsVisibleInAppWindow;
@@ -402,16 +402,18 @@ namespace GarbeBex.MsiAppInstaller.Services
                     using (Database database = new Database(fullPathtoMSi, DatabaseOpenMode.ReadOnly))
                     {
                         string sql = "SELECT Value FROM Property WHERE Property=?";
-                        View view = database.OpenView(sql);
-                        view.Execute(new Record(propertyName));
-                        Record record = view.Fetch();
+                        using View view = database.OpenView(sql);
+                        using Record parameters = new Record(propertyName);
+                        view.Execute(parameters);
+                        using Record record = view.Fetch();
                         if (record != null)
                             property = record.GetString(1);
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                throw new InvalidOperationException($"{propertyName} could not be read from {fullPathtoMSi}: {ex.Message}", ex);
             }
             return property;
         }
@@ -429,6 +431,7 @@ namespace GarbeBex.MsiAppInstaller.Services
                         var provider = new AppStoreSourceProvider();
                         var products = provider.GetAllProducts();
                         List<AppModel> apps = new List<AppModel>();
+                        int installedApps = 0;
 
                         foreach (var k in keys)
                         {
@@ -513,7 +516,8 @@ namespace GarbeBex.MsiAppInstaller.Services
                                 {
                                     session.Log($"TOOlS4BIM DOCK : Apps download start");
 
-                                    DownloadAndInstallApps(apps, session);
+                                    DownloadAndInstallApps(apps.Skip(installedApps).ToList(), session);
+                                    installedApps = apps.Count;
                                     continue;
                                 }
                             }
@@ -602,9 +606,9 @@ namespace GarbeBex.MsiAppInstaller.Services
                                         result.Add(appResult);
                                     }
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
-
+                                    session?.Log($"ERROR : App download error message:\n{ex.Message}.\nStack trace:\n{ex.StackTrace}");
                                 }
                             }
 
@@ -666,6 +670,8 @@ namespace GarbeBex.MsiAppInstaller.Services
                     _downloadedApp = "Downloading " + app.Name;
                     StatusMessage(_session, _downloadedApp);
                     wc.DownloadProgressChanged += HandleDownloadProgress;
+                    AsyncCompletedEventArgs completion = null;
+                    wc.DownloadFileCompleted += (sender, args) => completion = args;
                     wc.DownloadFileCompleted += HandleDownloadComplete;
 
                     var syncObject = new Object();
@@ -674,6 +680,10 @@ namespace GarbeBex.MsiAppInstaller.Services
                     {
                         wc.DownloadFileAsync(new Uri(fileUri), filePath, syncObject);
                         Monitor.Wait(syncObject);
+                    }
+                    if (completion.Cancelled || completion.Error != null)
+                    {
+                        throw completion.Error ?? new OperationCanceledException();
                     }
                 }
             }
@@ -771,7 +781,7 @@ namespace GarbeBex.MsiAppInstaller.Services
             record[2] = status;
             record[3] = "Incrementing";
 
-            session.Message(installMessageEnum, record);
+            session?.Message(installMessageEnum, record);
         }
 
         public static void ResetProgressBar(Session session, int totalStatements)
@@ -780,7 +790,7 @@ namespace GarbeBex.MsiAppInstaller.Services
             record[1] = 0;
             record[2] = totalStatements;
             record[3] = 0;
-            session.Message(InstallMessage.Progress, record);
+            session?.Message(InstallMessage.Progress, record);
         }
 
         public static void IncrementProgressBar(Session session, int progressPercentage)
@@ -789,7 +799,7 @@ namespace GarbeBex.MsiAppInstaller.Services
             record[1] = 2;
             record[2] = progressPercentage;
             record[3] = 0;
-            session.Message(InstallMessage.Progress, record);
+            session?.Message(InstallMessage.Progress, record);
         }
 
     }
