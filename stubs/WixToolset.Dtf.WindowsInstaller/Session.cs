@@ -133,7 +133,8 @@ namespace WixToolset.Dtf.WindowsInstaller
         }
 
         /// <summary>
-        /// Windows Installer closes the record's handle; this record holds its fields alone, and lets them go.
+        /// Windows Installer closes the record's handle here; this record has none, and lets its
+        /// fields go.
         /// </summary>
         public void Dispose()
         {
