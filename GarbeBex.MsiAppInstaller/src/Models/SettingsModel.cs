@@ -10,16 +10,6 @@ namespace GarbeBex.MsiAppInstaller.Models
 	{
         private static bool runDockOnRevitStartup = true;
 
-        /// <summary>
-        /// Lower-case property and InstallAppsInProgramData both wrap the same field, so setting
-        /// either changes the other.
-        /// </summary>
-        public static bool installAppsInProgramData
-        {
-            get => _installAppsInProgramData;
-            set => _installAppsInProgramData = value;
-        }
-
         public static bool UpdateRegistryEntryForValrizoTools
         {
             get => _updateRegistryEntryForValrizoTools;
@@ -67,8 +57,8 @@ namespace GarbeBex.MsiAppInstaller.Models
         private static bool _installAppsInProgramData = false;
         public static bool InstallAppsInProgramData
         {
-            get => installAppsInProgramData;
-            set => installAppsInProgramData = value;
+            get => _installAppsInProgramData;
+            set => _installAppsInProgramData = value;
         }
 
         /// <summary>
