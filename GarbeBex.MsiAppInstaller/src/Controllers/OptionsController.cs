@@ -50,7 +50,7 @@ namespace GarbeBex.MsiAppInstaller.Controllers {
         /// or a read failure returns the passed-in default. A value that is not a string throws on
         /// the cast and also falls back to the default.
         /// </summary>
-        private static bool RetrieveBoolValue(RegistryKey baseKey, string keyName, bool settingsModelKey, Session session = null) {
+        private static bool RetrieveBoolValue(RegistryKey baseKey, string keyName, bool defaultValue, Session session = null) {
             try {
                 if (baseKey != null) {
                     session?.Log("TOOlS4BIM DOCK : Extracting value from " + baseKey.Name + " for key " + keyName);
@@ -61,20 +61,20 @@ namespace GarbeBex.MsiAppInstaller.Controllers {
                     if (stringValue != "NotFound") {
                         return stringValue == "True";
                     } else {
-                        return settingsModelKey;
+                        return defaultValue;
                     }
                 }
                 session?.Log("TOOlS4BIM DOCK :basekey is null");
             } catch {
 
             }
-            return settingsModelKey;
+            return defaultValue;
         }
         /// <summary>
         /// Same fallback rules as the bool reader, but the stored string is returned unchanged,
         /// empty strings included.
         /// </summary>
-        private static string RetrieveStringValue(RegistryKey baseKey, string keyName, string settingsModelKey, Session session = null) {
+        private static string RetrieveStringValue(RegistryKey baseKey, string keyName, string defaultValue, Session session = null) {
             try {
                 if (baseKey != null) {
                     session?.Log("TOOlS4BIM DOCK : Extracting value from " + baseKey.Name + " for key " + keyName);
@@ -83,38 +83,37 @@ namespace GarbeBex.MsiAppInstaller.Controllers {
                     if (stringValue != "NotFound") {
                         return stringValue;
                     } else {
-                        return settingsModelKey;
+                        return defaultValue;
                     }
                 }
                 session?.Log("TOOlS4BIM DOCK :basekey is null");
             } catch {
 
             }
-            return settingsModelKey;
+            return defaultValue;
         }
 
         /// <summary>
         /// A stored name that does not parse as an UpdateAction falls through to the passed-in
         /// default rather than to Allow.
         /// </summary>
-        private static UpdateAction RetrieveEnumValue(RegistryKey baseKey, string keyName, UpdateAction settingsModelKey) {
+        private static UpdateAction RetrieveEnumValue(RegistryKey baseKey, string keyName, UpdateAction defaultValue) {
             try {
                 if (baseKey != null) {
                     string stringValue = (string)baseKey.GetValue(keyName, "NotFound");
                     if (stringValue != "NotFound") {
-                        UpdateAction register = UpdateAction.Allow;
-                        if (Enum.TryParse(stringValue, out register)) {
-                            return register;
+                        if (Enum.TryParse(stringValue, out UpdateAction updateAction)) {
+                            return updateAction;
                         }
                     } else {
-                        return settingsModelKey;
+                        return defaultValue;
                     }
                 }
             }
             catch {
 
             }
-            return settingsModelKey;
+            return defaultValue;
         }
 
         /// <summary>
@@ -222,8 +221,7 @@ namespace GarbeBex.MsiAppInstaller.Controllers {
         public static DateTime GetLattestNewsDate() {
             try {
                 var key = GetDockSettingsKey(true);
-                DateTime date = DateTime.Now;
-                if (DateTime.TryParse(RegistryUtils.RetrieveRegisterValue(key, "LastNewsDate"), out date)) {
+                if (DateTime.TryParse(RegistryUtils.RetrieveRegisterValue(key, "LastNewsDate"), out DateTime date)) {
                     return date;
                 }
             } catch {
@@ -273,13 +271,11 @@ namespace GarbeBex.MsiAppInstaller.Controllers {
         private static RegistryKey RetrieveCreateRegisterKey(RegistryKey baseKey, string keyName, bool writable, Session session = null) {
             try {
                 RegistryKey key = baseKey.OpenSubKey(keyName, writable);
-                bool keyExists = key != null;
-                session?.Log($"TOOlS4BIM DOCK : Registry key {keyName} was found : {keyExists}");
+                session?.Log($"TOOlS4BIM DOCK : Registry key {keyName} was found : {key != null}");
                 if (key != null) {
                     return key;
                 } else {
-                    key = baseKey.CreateSubKey(keyName);
-                    return key;
+                    return baseKey.CreateSubKey(keyName);
                 }
             } catch (Exception ex) {
                 session?.Log("ERROR TOOlS4BIM DOCK : Tools4Bim Dock settings key " + keyName + " access error:\n" + ex.Message + ".\nStack trace:\n" + ex.StackTrace);
