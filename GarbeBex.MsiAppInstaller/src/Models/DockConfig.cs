@@ -43,8 +43,7 @@ namespace GarbeBex.MsiAppInstaller.Models
                 // Set before the write and reset to false if the write fails. The in-memory flag
                 // then matches what was stored, and the registry hive follows it.
                 SettingsModel.InstallAppsInProgramData = InstallAppsInProgramData;
-                bool setInstallAppsInProgramData = OptionsController.SetInstallAppsInProgramData(InstallAppsInProgramData, session);
-                if (setInstallAppsInProgramData == false)
+                if (!OptionsController.SetInstallAppsInProgramData(InstallAppsInProgramData, session))
                 {
                     session?.Log($"TOOlS4BIM DOCK : Instal in local machine was not set");
                     SettingsModel.InstallAppsInProgramData = false;
@@ -435,8 +434,7 @@ namespace GarbeBex.MsiAppInstaller.Models
                     }
                     else
                     {
-                        int valueInt;
-                        if (int.TryParse(value, out valueInt))
+                        if (int.TryParse(value, out int valueInt))
                         {
                             boolValue = valueInt == 1;
                         }

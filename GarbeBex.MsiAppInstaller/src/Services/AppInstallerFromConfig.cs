@@ -41,7 +41,7 @@ namespace GarbeBex.MsiAppInstaller.Services
                     try
                     {
                         string appName = GetAppName(eachMsi);
-                        string VersionHash = GetProductVersion(eachMsi);
+                        string versionHash = GetProductVersion(eachMsi);
                         StatusMessage(session, string.Format("Reading {0}... {1}//{2}", appName, i, msiFiles.Length));
                         if (appName.EndsWith(" " + AppInstallConstants.CurrentRevitVersion))
                         {
@@ -52,7 +52,7 @@ namespace GarbeBex.MsiAppInstaller.Services
                         appMsiModel.Name = appName;
                         appMsiModel.FinalLocation = eachMsi;
                         appMsiModel.File = Path.GetFileName(eachMsi);
-                        appMsiModel.VersionHash = VersionHash;
+                        appMsiModel.VersionHash = versionHash;
                         // display in tool window
                         appMsiModel.IncludeInFavoriteToolsTab = true;
                         // display in ribbon
